@@ -1,0 +1,9 @@
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+using UnityEngine;
+public enum SSHOrientation 
+{
+    portrait,
+    landscape
+}
