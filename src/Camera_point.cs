@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Camera_point : MonoBehaviour
+{
+    public bool exploded;
+
+    public void Exploded()
+    {
+        exploded = true;
+    }
+}
