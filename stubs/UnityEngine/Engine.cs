@@ -227,7 +227,7 @@ namespace UnityEngine
 
         public static float fixedDeltaTime = 0.02f;
 
-        public static float time { get; private set; }
+        private static float time;
 
         internal static readonly List<MonoBehaviour> starting = new List<MonoBehaviour>();
 
