@@ -1,6 +1,4 @@
-using System;
 using UnityEngine;
-using UnityEngine.Events;
 
 public class ToRagdoll : MonoBehaviour
 {
@@ -46,20 +44,19 @@ public class ToRagdoll : MonoBehaviour
     {
         // Joints and bodies authored on the rig are stripped at start, so the figure stays
         // animated; CreateRagdoll rebuilds them in code later.
-        joints = base.GetComponentsInChildren<CharacterJoint>();
-        bodies = base.GetComponentsInChildren<Rigidbody>();
+        joints = GetComponentsInChildren<CharacterJoint>();
+        bodies = GetComponentsInChildren<Rigidbody>();
         for (int i = 0; i < joints.Length; i++)
         {
-            UnityEngine.Object.Destroy(joints[i]);
+            Destroy(joints[i]);
         }
-        Rigidbody[] array = bodies;
-        foreach (Rigidbody obj in array)
+        foreach (Rigidbody body in bodies)
         {
-            UnityEngine.Object.Destroy(obj);
+            Destroy(body);
         }
         // One heavy, rotation-locked body stands in for the whole figure while it is animated, so
         // pushes barely move it and it cannot tip over.
-        Rigidbody rigidbody = base.gameObject.AddComponent<Rigidbody>();
+        Rigidbody rigidbody = gameObject.AddComponent<Rigidbody>();
         rigidbody.constraints = RigidbodyConstraints.FreezeRotation;
         rigidbody.mass = 999f;
         rigidbody.drag = 0f;
@@ -70,7 +67,7 @@ public class ToRagdoll : MonoBehaviour
         // The Animator must be off before the ragdoll is built, or it would keep posing the bones
         // against the physics.
         rootti.GetComponent<Animator>().enabled = false;
-        if ((bool)rbCollider)
+        if (rbCollider)
         {
             // The standing capsule is turned off so it does not collide with the new limb
             // colliders.
@@ -86,7 +83,7 @@ public class ToRagdoll : MonoBehaviour
             // Bodies is re-read here because Awake destroyed the original limb bodies; after
             // Release it holds the ragdoll parts, before Release it holds only the single
             // rotation-locked body.
-            bodies = base.GetComponentsInChildren<Rigidbody>();
+            bodies = GetComponentsInChildren<Rigidbody>();
             // Explode only acts once per figure, and only while the shared balance is below zero;
             // otherwise repeated or early calls do nothing.
             Camera.main.GetComponent<Camera_point>().Exploded();
@@ -95,20 +92,19 @@ public class ToRagdoll : MonoBehaviour
             Time.timeScale = 0.3f;
             Time.fixedDeltaTime = 0.006f;
             exploded = true;
-            Rigidbody[] array = bodies;
-            foreach (Rigidbody rigidbody in array)
+            foreach (Rigidbody body in bodies)
             {
                 // Every body gets the same velocity, 10 units/s away from pos with one unit of
                 // upward lift added before normalizing. Example: pos one unit behind on the ground
                 // gives (0,1,1)/√2·10, roughly 7.07 up and 7.07 away.
-                rigidbody.velocity = (base.transform.position - pos + Vector3.up * 1f).normalized * 10f;
+                body.velocity = (transform.position - pos + Vector3.up * 1f).normalized * 10f;
             }
         }
     }
 
     private void CreateRagdoll()
     {
-        UnityEngine.Object.Destroy(GetComponent<Rigidbody>());
+        Destroy(GetComponent<Rigidbody>());
         // Every limb named in the inspector must be assigned and carry a Collider, or the
         // GetComponent calls below fail.
         Rigidbody rigidbody = hip.AddComponent<Rigidbody>();

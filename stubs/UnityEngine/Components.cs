@@ -128,10 +128,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine.Events
-{
-    public class UnityEvent
-    {
-    }
-}
