@@ -109,11 +109,10 @@ public class ToRagdollSpuge : MonoBehaviour
 		}
 		Destroy(rbN);
 		CreateRagdoll();
-			float force = manualForce;
 			// The hit point is lifted to hip height so the push is horizontal, directly away from
 			// player.
-			Vector3 egg = new Vector3(player.x, hip.transform.position.y, player.z);
-			hip.GetComponent<Rigidbody>().AddForce((hip.transform.position-egg).normalized*force, ForceMode.Impulse);
+			Vector3 playerAtHip = new Vector3(player.x, hip.transform.position.y, player.z);
+			hip.GetComponent<Rigidbody>().AddForce((hip.transform.position-playerAtHip).normalized*manualForce, ForceMode.Impulse);
 			// Two blood effects are spawned, the second 0.35 s later; if bloods is not empty it
 			// must hold at least two entries.
 			if(bloods.Length > 0){
@@ -243,49 +242,49 @@ public class ToRagdollSpuge : MonoBehaviour
 		spineRB.drag = drag;
 		spineRB.GetComponent<Collider>().isTrigger = false;
 
-		Rigidbody hedRB = head.AddComponent<Rigidbody>();
-		hedRB.mass = mass*0.4f;
-		CharacterJoint hedCJ = head.AddComponent<CharacterJoint>();
-		hedCJ.connectedBody = spineRB;
-		hedCJ.enableProjection = true;
-		hedCJ.enablePreprocessing = false;
-		hedRB.drag = drag;
-		hedRB.GetComponent<Collider>().isTrigger = false;
+		Rigidbody headRB = head.AddComponent<Rigidbody>();
+		headRB.mass = mass*0.4f;
+		CharacterJoint headCJ = head.AddComponent<CharacterJoint>();
+		headCJ.connectedBody = spineRB;
+		headCJ.enableProjection = true;
+		headCJ.enablePreprocessing = false;
+		headRB.drag = drag;
+		headRB.GetComponent<Collider>().isTrigger = false;
 
-		Rigidbody lUarmRB = lUparm.AddComponent<Rigidbody>();
-		lUarmRB.mass = mass*0.4f;
-		CharacterJoint lUarmCJ = lUparm.AddComponent<CharacterJoint>();
-		lUarmCJ.connectedBody = spineRB;
-		lUarmCJ.enableProjection = true;
-		lUarmCJ.enablePreprocessing = false;
-		lUarmRB.drag = drag;
-		lUarmRB.GetComponent<Collider>().isTrigger = false;
+		Rigidbody lUparmRB = lUparm.AddComponent<Rigidbody>();
+		lUparmRB.mass = mass*0.4f;
+		CharacterJoint lUparmCJ = lUparm.AddComponent<CharacterJoint>();
+		lUparmCJ.connectedBody = spineRB;
+		lUparmCJ.enableProjection = true;
+		lUparmCJ.enablePreprocessing = false;
+		lUparmRB.drag = drag;
+		lUparmRB.GetComponent<Collider>().isTrigger = false;
 
-		Rigidbody lFarmRB = lForearm.AddComponent<Rigidbody>();
-		lFarmRB.mass = mass*0.4f;
-		CharacterJoint lFarmCJ = lForearm.AddComponent<CharacterJoint>();
-		lFarmCJ.connectedBody = lUarmRB;
-		lFarmCJ.enableProjection = true;
-		lFarmCJ.enablePreprocessing = false;
-		lFarmRB.drag = drag;
-		lFarmRB.GetComponent<Collider>().isTrigger = false;
+		Rigidbody lForearmRB = lForearm.AddComponent<Rigidbody>();
+		lForearmRB.mass = mass*0.4f;
+		CharacterJoint lForearmCJ = lForearm.AddComponent<CharacterJoint>();
+		lForearmCJ.connectedBody = lUparmRB;
+		lForearmCJ.enableProjection = true;
+		lForearmCJ.enablePreprocessing = false;
+		lForearmRB.drag = drag;
+		lForearmRB.GetComponent<Collider>().isTrigger = false;
 
-		Rigidbody rUarmRB = rUparm.AddComponent<Rigidbody>();
-		rUarmRB.mass = mass*0.4f;
-		CharacterJoint rUarmCJ = rUparm.AddComponent<CharacterJoint>();
-		rUarmCJ.connectedBody = spineRB;
-		rUarmCJ.enableProjection = true;
-		rUarmCJ.enablePreprocessing = false;
-		rUarmRB.drag = drag;
-		rUarmRB.GetComponent<Collider>().isTrigger = false;
+		Rigidbody rUparmRB = rUparm.AddComponent<Rigidbody>();
+		rUparmRB.mass = mass*0.4f;
+		CharacterJoint rUparmCJ = rUparm.AddComponent<CharacterJoint>();
+		rUparmCJ.connectedBody = spineRB;
+		rUparmCJ.enableProjection = true;
+		rUparmCJ.enablePreprocessing = false;
+		rUparmRB.drag = drag;
+		rUparmRB.GetComponent<Collider>().isTrigger = false;
 
-		Rigidbody rFarmRB = rForearm.AddComponent<Rigidbody>();
-		rFarmRB.mass = mass*0.4f;
-		CharacterJoint rFarmCJ = rForearm.AddComponent<CharacterJoint>();
-		rFarmCJ.connectedBody = rUarmRB;
-		rFarmCJ.enableProjection = true;
-		rFarmCJ.enablePreprocessing = false;
-		rFarmRB.drag = drag;
-		rFarmRB.GetComponent<Collider>().isTrigger = false;
+		Rigidbody rForearmRB = rForearm.AddComponent<Rigidbody>();
+		rForearmRB.mass = mass*0.4f;
+		CharacterJoint rForearmCJ = rForearm.AddComponent<CharacterJoint>();
+		rForearmCJ.connectedBody = rUparmRB;
+		rForearmCJ.enableProjection = true;
+		rForearmCJ.enablePreprocessing = false;
+		rForearmRB.drag = drag;
+		rForearmRB.GetComponent<Collider>().isTrigger = false;
 	}
 }
