@@ -3,7 +3,7 @@ using Xunit;
 
 // Seeds pick the random branch of a lone figure: 0 shows and keeps its bottle, 2 drops it, 3 hides
 // it, 9 collapses by itself.
-public partial class Jobs
+public partial class RagdollTests
 {
     private static ToRagdollSpuge Spuge(string name, int seed, bool withBottle = true)
     {

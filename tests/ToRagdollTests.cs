@@ -4,11 +4,11 @@ using UnityEngine;
 using Xunit;
 
 // One class over both files: the scenes share the engine stand-in's static time, so tests run one at a time.
-public partial class Jobs
+public partial class RagdollTests
 {
     private static readonly string[] connectedTo = { "hip", "lThigh", "hip", "rThigh", "hip", "spine", "spine", "lUparm", "spine", "rUparm" };
 
-    public Jobs()
+    public RagdollTests()
     {
         Time.timeScale = 1f;
     }
